@@ -10,7 +10,7 @@ namespace GarroRen.Models
 
         public LayoutSizeMode LayoutSizeMode { get; set; }
 
-        public string FixedPaperName { get; set; } = "A1";
+        public string FixedPaperName { get; set; } = "A1 Landscape";
 
         public double FixedPaperWidth { get; set; } = 841;
 
