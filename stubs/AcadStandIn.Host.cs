@@ -63,11 +63,21 @@ namespace AcadStandIn
             return applications;
         }
 
-        /// <summary>Reads commands until the end of input; a space or a new line ends each one.</summary>
+        /// <summary>
+        /// Reads commands until the end of input (a space or a new line ends each one); before each prompt it runs
+        /// what the plug-in queued with SendStringToExecute.
+        /// </summary>
         public static void Run(TextReader input)
         {
+            var queued = CoreApplication.DocumentManager.MdiActiveDocument.QueuedInput;
             while (true)
             {
+                while (queued.Count > 0)
+                {
+                    foreach (var name in queued.Dequeue().Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+                        RunCommand(name);
+                }
+
                 Console.Write("\nCommand: ");
                 var line = input.ReadLine();
                 if (line == null)
@@ -78,30 +88,22 @@ namespace AcadStandIn
             Console.WriteLine();
         }
 
-        /// <summary>Runs the plug-in command of that name, then whatever it queued with SendStringToExecute.</summary>
+        /// <summary>Runs the plug-in command of that name.</summary>
         public static void RunCommand(string name)
         {
             if (!_commands.TryGetValue(name, out var method))
             {
                 Console.WriteLine("Unknown command \"" + name.ToUpperInvariant() + "\".");
-            }
-            else
-            {
-                try
-                {
-                    method.Invoke(method.IsStatic ? null : Activator.CreateInstance(method.DeclaringType), null);
-                }
-                catch (TargetInvocationException ex)
-                {
-                    Console.WriteLine("\n" + name.ToUpperInvariant() + " failed: " + ex.InnerException);
-                }
+                return;
             }
 
-            var queued = CoreApplication.DocumentManager.MdiActiveDocument.QueuedInput;
-            while (queued.Count > 0)
+            try
             {
-                foreach (var next in queued.Dequeue().Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
-                    RunCommand(next);
+                method.Invoke(method.IsStatic ? null : Activator.CreateInstance(method.DeclaringType), null);
+            }
+            catch (TargetInvocationException ex)
+            {
+                Console.WriteLine("\n" + name.ToUpperInvariant() + " failed: " + ex.InnerException);
             }
         }
     }
