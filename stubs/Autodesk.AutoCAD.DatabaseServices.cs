@@ -49,7 +49,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal DBObject Target { get; }
 
-        public static ObjectId Null => default;
+        internal static ObjectId Null => default;
 
         public bool IsNull => Target == null;
 
@@ -66,9 +66,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public abstract class DBObject : IDisposable
     {
-        public ObjectId ObjectId { get; private set; }
+        internal ObjectId ObjectId { get; private set; }
 
-        public Database Database { get; private set; }
+        internal Database Database { get; private set; }
 
         /// <summary>Nothing is ever erased in the stand-in.</summary>
         public bool IsErased => false;
@@ -160,9 +160,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             EndPoint = pointEnd;
         }
 
-        public Point3d StartPoint { get; set; }
+        internal Point3d StartPoint { get; }
 
-        public Point3d EndPoint { get; set; }
+        internal Point3d EndPoint { get; }
 
         public override Extents3d GeometricExtents =>
             new(new Point3d(Math.Min(StartPoint.X, EndPoint.X), Math.Min(StartPoint.Y, EndPoint.Y), Math.Min(StartPoint.Z, EndPoint.Z)),
@@ -187,9 +187,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             BlockTableRecord = blockTableRecord;
         }
 
-        public Point3d Position { get; set; }
+        internal Point3d Position { get; }
 
-        public ObjectId BlockTableRecord { get; internal set; }
+        internal ObjectId BlockTableRecord { get; set; }
 
         private BlockTableRecord Block => (BlockTableRecord)BlockTableRecord.Target;
 
@@ -261,13 +261,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public string Name { get; set; }
 
-        public ObjectId LayoutId { get; internal set; }
+        internal ObjectId LayoutId { get; set; }
 
-        public bool IsLayout => !LayoutId.IsNull;
+        internal bool IsLayout => !LayoutId.IsNull;
 
-        public string PathName { get; internal set; } = "";
+        internal string PathName { get; set; } = "";
 
-        public bool IsFromExternalReference => PathName.Length > 0;
+        internal bool IsFromExternalReference => PathName.Length > 0;
 
         public ObjectId AppendEntity(Entity entity)
         {
@@ -343,7 +343,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly List<DBDictionaryEntry> _entries = new();
 
-        public int Count => _entries.Count;
+        internal int Count => _entries.Count;
 
         public bool Contains(string entryName)
         {
@@ -357,7 +357,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return _entries.First(e => string.Equals(e.Key, entryName, StringComparison.OrdinalIgnoreCase)).Value;
         }
 
-        public ObjectId SetAt(string searchKey, DBObject newValue)
+        internal ObjectId SetAt(string searchKey, DBObject newValue)
         {
             newValue.AddTo(Database);
             _entries.Add(new DBDictionaryEntry(searchKey, newValue.ObjectId));

@@ -17,12 +17,9 @@ namespace Autodesk.AutoCAD.Runtime
         public CommandMethodAttribute(string globalName, CommandFlags flags)
         {
             GlobalName = globalName;
-            Flags = flags;
         }
 
         public string GlobalName { get; }
-
-        public CommandFlags Flags { get; }
     }
 
     /// <summary>Created and initialized by the host when it loads the plug-in, terminated when it ends.</summary>
