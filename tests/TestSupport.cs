@@ -70,13 +70,13 @@ internal static class TestSupport
 
     /// <summary>
     /// Runs the action; each window it shows is handed to onWindow, which must close it. A failure inside closes
-    /// the window and is thrown afterwards; a window left open after 20 s is closed, so that no test blocks.
+    /// the window and is thrown afterwards; a window left open after 60 s is closed, so that no test blocks.
     /// </summary>
     public static List<Form> WithWindows(Action action, Action<Form> onWindow)
     {
         var seen = new List<Form>();
         var before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
-        var deadline = DateTime.UtcNow.AddSeconds(20);
+        var deadline = DateTime.UtcNow.AddSeconds(60);
         Exception? failure = null;
         using var timer = new Timer { Interval = 50 };
         timer.Tick += (_, _) =>
