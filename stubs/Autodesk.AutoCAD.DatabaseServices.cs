@@ -4,7 +4,7 @@
 //   layout NAME        the entities below are in that layout ("layout Model" is model space)
 //   block NAME         the entities below define block NAME
 //   xref PATH          inside a block: the block is an xref of PATH
-//   line X1 Y1 X2 Y2 / insert X Y NAME / viewport CX CY W H VX VY SCALE
+//   line X1 Y1 X2 Y2 / insert X Y NAME / viewport CX CY W H VX VY SCALE [off]   ("off": a viewport switched off)
 // Objects are changed in place: a transaction only hands them out (no undo, no abort).
 using System;
 using System.Collections;
@@ -238,18 +238,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public double CustomScale { get; set; } = 1;
 
+        /// <summary>A new viewport is off (it shows nothing) until it is switched on.</summary>
+        public bool On { get; set; }
+
         public override Extents3d GeometricExtents =>
             new(new Point3d(CenterPoint.X - Width / 2, CenterPoint.Y - Height / 2, CenterPoint.Z),
                 new Point3d(CenterPoint.X + Width / 2, CenterPoint.Y + Height / 2, CenterPoint.Z));
 
         internal override Entity CloneInto(Database target)
         {
-            return new Viewport { CenterPoint = CenterPoint, Width = Width, Height = Height, ViewCenter = ViewCenter, CustomScale = CustomScale };
+            return new Viewport { CenterPoint = CenterPoint, Width = Width, Height = Height, ViewCenter = ViewCenter, CustomScale = CustomScale, On = On };
         }
 
         internal override string ToRecord()
         {
-            return "viewport " + Format(CenterPoint.X, CenterPoint.Y, Width, Height, ViewCenter.X, ViewCenter.Y, CustomScale);
+            return "viewport " + Format(CenterPoint.X, CenterPoint.Y, Width, Height, ViewCenter.X, ViewCenter.Y, CustomScale) + (On ? "" : " off");
         }
     }
 
@@ -492,7 +495,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                             current.AppendEntity(new Viewport
                             {
                                 CenterPoint = new Point3d(N(1), N(2), 0), Width = N(3), Height = N(4),
-                                ViewCenter = new Point2d(N(5), N(6)), CustomScale = N(7)
+                                ViewCenter = new Point2d(N(5), N(6)), CustomScale = N(7), On = parts.Length < 9 || parts[8] != "off"
                             });
                             break;
                         default:

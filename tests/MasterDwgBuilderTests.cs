@@ -55,6 +55,7 @@ public class MasterDwgBuilderTests
         Assert.Equal(new[] { "line 0 0 1000 0", "line 0 0 1000 500" }, Records(master, "block a"));
         Assert.Equal(new[] { "line 0 0 420 0", "line 420 0 420 297", "line 0 297 0 0" }, Records(master, "block a - Sheet 1"));
         Assert.Equal(new[] { "line 500 500 2500 1500" }, Records(master, "block b"));
+        // No trailing "off": each layout's viewport is switched on, so the layout shows its sheet.
         Assert.Equal(new[] { "viewport 500 250 1000 500 500 250 1" }, Records(master, "layout a"));
         Assert.Equal(new[] { "viewport 210 148.5 420 297 1360 148.5 1" }, Records(master, "layout a - Sheet 1"));
         Assert.Equal(new[] { "viewport 1000 500 2000 1000 2720 500 1" }, Records(master, "layout b"));
