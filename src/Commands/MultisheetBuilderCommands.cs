@@ -3,18 +3,17 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
 using GarroRen.Infrastructure;
 using GarroRen.Models;
 using GarroRen.Services;
 using GarroRen.Ui;
-using CoreCommandMethodAttribute = Autodesk.AutoCAD.Runtime.CommandMethodAttribute;
-using CoreCommandFlags = Autodesk.AutoCAD.Runtime.CommandFlags;
 
 namespace GarroRen.Commands
 {
     public static class BuildMasterCommand
     {
-        [CoreCommandMethodAttribute(MultisheetBuilderCommandNames.Main, CoreCommandFlags.Modal)]
+        [CommandMethod(MultisheetBuilderCommandNames.Main, CommandFlags.Modal)]
         public static void BuildMaster()
         {
             if (AcadContext.Document == null) return;
@@ -24,7 +23,7 @@ namespace GarroRen.Commands
             Application.ShowModalDialog(null, form, false);
         }
 
-        [CoreCommandMethodAttribute(MultisheetBuilderCommandNames.License, CoreCommandFlags.Modal)]
+        [CommandMethod(MultisheetBuilderCommandNames.License, CommandFlags.Modal)]
         public static void License()
         {
             var status = GarroRen.Services.LorlavexLicenseService.CheckStored();
@@ -88,15 +87,15 @@ namespace GarroRen.Commands
             }
         }
 
-        [CoreCommandMethodAttribute(MultisheetBuilderCommandNames.Info, CoreCommandFlags.Modal)]
-        public static void GarroRenTest()
+        [CommandMethod(MultisheetBuilderCommandNames.Info, CommandFlags.Modal)]
+        public static void GarroRenInfo()
         {
             if (AcadContext.Editor != null)
                 AcadContext.Editor.WriteMessage(
                     "\nMultisheet Builder is loaded. Type MULTISHEETBUILDER to open the dialog, or MULTISHEETBUILDERLICENSE to manage the key.\n");
         }
 
-        [CoreCommandMethodAttribute(MultisheetBuilderCommandNames.Help, CoreCommandFlags.Modal)]
+        [CommandMethod(MultisheetBuilderCommandNames.Help, CommandFlags.Modal)]
         public static void GarroRenHelp()
         {
             try
