@@ -118,19 +118,19 @@ namespace GarroRen.Infrastructure
                 {
                     panelObj = Activator.CreateInstance(panelType);
                     SetProp(panelObj, "Title", "Multisheet Builder");
-                    var itemsProp = GetProp(panelObj, "Items");
-                    if (itemsProp != null)
+                    var panelItems = GetProp(panelObj, "Items");
+                    if (panelItems != null)
                     {
-                        var addRetryMethod = itemsProp.GetType().GetMethod("Add");
-                        addRetryMethod?.Invoke(itemsProp, new object[] { rb });
+                        var addMethod = panelItems.GetType().GetMethod("Add");
+                        addMethod?.Invoke(panelItems, new object[] { rb });
                     }
                 }
 
-                var panelsProp = GetProp(addInsTab, "Panels");
-                if (panelsProp != null)
+                var panels = GetProp(addInsTab, "Panels");
+                if (panels != null)
                 {
-                    var addPanelMethod = panelsProp.GetType().GetMethod("Add");
-                    addPanelMethod?.Invoke(panelsProp, new object?[] { panelObj });
+                    var addPanelMethod = panels.GetType().GetMethod("Add");
+                    addPanelMethod?.Invoke(panels, new object?[] { panelObj });
                 }
 
                 if (createdNewTab)

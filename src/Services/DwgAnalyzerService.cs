@@ -38,10 +38,10 @@ public static class DwgAnalyzerService
                 var layout = tr.GetObject(entry.Value, OpenMode.ForRead, false) as Layout;
                 if (layout == null || layout.IsErased) continue;
 
-                string vpName = layout.LayoutName;
-                if (string.IsNullOrEmpty(vpName) || vpName.Equals("Model", StringComparison.OrdinalIgnoreCase)) continue;
+                string layoutName = layout.LayoutName;
+                if (string.IsNullOrEmpty(layoutName) || layoutName.Equals("Model", StringComparison.OrdinalIgnoreCase)) continue;
 
-                names.Add(vpName);
+                names.Add(layoutName);
             }
 
             tr.Commit();

@@ -23,7 +23,7 @@ namespace GarroRen.Services
         {
             try
             {
-                var path = PathFile();
+                var path = LanguageFilePath();
                 if (File.Exists(path))
                 {
                     var value = File.ReadAllText(path).Trim().ToLowerInvariant();
@@ -49,12 +49,12 @@ namespace GarroRen.Services
             _code = code;
             try
             {
-                var folder = Path.GetDirectoryName(PathFile());
+                var folder = Path.GetDirectoryName(LanguageFilePath());
                 if (!string.IsNullOrEmpty(folder))
                 {
                     Directory.CreateDirectory(folder);
                 }
-                File.WriteAllText(PathFile(), _code);
+                File.WriteAllText(LanguageFilePath(), _code);
             }
             catch
             {
@@ -96,7 +96,7 @@ namespace GarroRen.Services
             return string.Equals(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, "ar", StringComparison.OrdinalIgnoreCase) ? "ar" : "en";
         }
 
-        private static string PathFile()
+        private static string LanguageFilePath()
         {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TalreBex", "MultisheetBuilder", "ui-lang.txt");
         }

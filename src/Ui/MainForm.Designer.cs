@@ -17,7 +17,7 @@ partial class MainForm
     private NumericUpDown numSpacing = null!;
     private CheckBox chkLayouts = null!;
     private CheckBox chkCurrentDwg = null!;
-    private Label lblFolder = null!;
+    private Label lblHelpSteps = null!;
     private Label lblSpacing = null!;
     private RadioButton radioXref = null!;
     private RadioButton radioMerge = null!;
@@ -41,7 +41,7 @@ partial class MainForm
         btnBrowseFolder = new Button { Text = "Browse...", Location = new System.Drawing.Point(338, 30), Size = new System.Drawing.Size(100, 26), Visible = false, Enabled = false };
         btnBrowseFolder.Click += BtnBrowseFolder_Click;
 
-        lblFolder = new Label
+        lblHelpSteps = new Label
         {
             Text = "1) Add the DWG files you want to combine, then reorder them here (top = first).\r\n2) Click Analyze to choose which Model/Layout from each file to include.",
             AutoSize = true,
@@ -116,7 +116,7 @@ partial class MainForm
         MaximizeBox = false;
         MinimizeBox = true;
         StartPosition = FormStartPosition.CenterScreen;
-        Controls.Add(lblFolder);
+        Controls.Add(lblHelpSteps);
         Controls.Add(txtFolder);
         Controls.Add(btnBrowseFolder);
         Controls.Add(listFiles);

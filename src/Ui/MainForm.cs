@@ -36,7 +36,7 @@ public partial class MainForm : Form
 
         Text = UiLang.T("app.title");
 
-        lblFolder.Text = UiLang.T("help.steps");
+        lblHelpSteps.Text = UiLang.T("help.steps");
         btnAddFile.Text = UiLang.T("btn.add");
         btnRemoveFile.Text = UiLang.T("btn.delete");
         btnMoveUp.Text = UiLang.T("btn.up");
