@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.Customization;
@@ -29,7 +30,7 @@ namespace GarroRen.Infrastructure
                 var addinsTab = ribbonRoot.FindTab("ID_ADDINSTAB")
                                 ?? ribbonRoot.FindTab("ID_TabAddins")
                                 ?? ribbonRoot.FindTab("ID_TabAdd-ins")
-                                ?? System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<RibbonTabSource>(ribbonRoot.RibbonTabSources),
+                                ?? ribbonRoot.RibbonTabSources.OfType<RibbonTabSource>().FirstOrDefault(
                                     t => (t.Text != null && (t.Text.IndexOf("Add-in", StringComparison.OrdinalIgnoreCase) >= 0
                                                              || t.Text.IndexOf("Add-ins", StringComparison.OrdinalIgnoreCase) >= 0))
                                          || (t.Name != null && t.Name.IndexOf("Addin", StringComparison.OrdinalIgnoreCase) >= 0));
@@ -66,7 +67,7 @@ namespace GarroRen.Infrastructure
                     addinsTab.Items.RemoveAt(toRemove[i]);
 
                 RibbonPanelSource garroRenPanel = null;
-                foreach (var p in System.Linq.Enumerable.OfType<RibbonPanelSource>(ribbonRoot.RibbonPanelSources))
+                foreach (var p in ribbonRoot.RibbonPanelSources.OfType<RibbonPanelSource>())
                 {
                     if (string.Equals(p.ElementID, PanelElementId, StringComparison.OrdinalIgnoreCase)
                         || string.Equals(p.Name, "GarroRenPanel", StringComparison.OrdinalIgnoreCase))
